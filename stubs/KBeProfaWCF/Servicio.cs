@@ -87,10 +87,16 @@ namespace KBeProfaWCF
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             List<string> nombre = Filas("SELECT nombre FROM usuarios WHERE usuario = @p0 AND clave = @p1", pDataIN[0], pDataIN[1]);
-            pDataOUT = nombre.Count == 0 ? new object[0] : new object[] { pDataIN[0], nombre[0] };
-            pStError = nombre.Count == 0 ? "Usuario o clave incorrectos para " + pDataIN[0] : "";
-            this.usuario = nombre.Count == 0 ? null : pDataIN[0].ToString();
-            return nombre.Count == 0 ? 1 : 0;
+            if (nombre.Count == 0)
+            {
+                pDataOUT = new object[0];
+                pStError = "Usuario o clave incorrectos para " + pDataIN[0];
+                return 1;
+            }
+            this.usuario = pDataIN[0].ToString();
+            pDataOUT = new object[] { pDataIN[0], nombre[0] };
+            pStError = "";
+            return 0;
         }
 
         public void AsignaEmpresa(object[] pDataIN)
