@@ -72,8 +72,8 @@ namespace KBeProfaBD
             }
             else
             {
-                str = (new object[1]);
-                str[0] = ("");
+                str = new object[1];
+                str[0] = "";
             }
             try
             {
@@ -163,8 +163,8 @@ namespace KBeProfaBD
             {
                 Params = "";
             }
-            object[] objArray = (!(Params is object[]) || Params is DBNull ? new object[] { Params } : (object[])Params);
-            object obj = null;
+            object[] objArray = Params is object[] ? (object[])Params : new object[] { Params };
+            object obj;
             try
             {
                 obj = this.com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
@@ -251,8 +251,7 @@ namespace KBeProfaBD
             try
             {
                 this.g_data_in = p_data_in;
-                object[] objArray1 = (object[])p_data_in;
-                num = this.com.ProgramLogin(objArray1, out objArray, out p_txtError);
+                num = this.com.ProgramLogin((object[])p_data_in, out objArray, out p_txtError);
                 p_data_out = objArray;
             }
             catch (FaultException faultException)
@@ -289,13 +288,12 @@ namespace KBeProfaBD
             }
             else
             {
-                str = (new object[1]);
-                str[0] = ("");
+                str = new object[1];
+                str[0] = "";
             }
             try
             {
-                object[] objArray1 = str;
-                num = this.com.Generic(objArray1, out objArray);
+                num = this.com.Generic(str, out objArray);
                 pDataOUT = objArray;
             }
             catch (FaultException faultException)
@@ -372,8 +370,7 @@ namespace KBeProfaBD
             object[] objArray;
             try
             {
-                object[] objArray1 = (object[])pArrPrograma;
-                this.com.BuscarPathProgramaArreglo(objArray1, pStParams, pStTipUsua, pStCodUsua, out objArray);
+                this.com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out objArray);
                 pDataOUT = objArray;
             }
             catch (FaultException faultException)
@@ -399,8 +396,7 @@ namespace KBeProfaBD
             int num;
             try
             {
-                object[] objArray = (object[])pDataIN;
-                num = this.com.GenerarRMT(objArray);
+                num = this.com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException faultException)
             {
@@ -425,8 +421,7 @@ namespace KBeProfaBD
         {
             try
             {
-                object[] objArray = (object[])pDataIN;
-                this.com.AsignaEmpresa(objArray);
+                this.com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException faultException)
             {
@@ -452,8 +447,7 @@ namespace KBeProfaBD
             int num1;
             try
             {
-                object[] objArray1 = (object[])pDataIN;
-                num1 = this.com.EjecutarSQL(objArray1, out objArray, out pStError);
+                num1 = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
                 pDataOUT = objArray;
             }
             catch (FaultException faultException)
@@ -463,15 +457,13 @@ namespace KBeProfaBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                object[] objArray2 = (object[])pDataIN;
-                num1 = this.com.EjecutarSQL(objArray2, out objArray, out pStError);
+                num1 = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
                 pDataOUT = objArray;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                object[] objArray3 = (object[])pDataIN;
-                num1 = this.com.EjecutarSQL(objArray3, out objArray, out pStError);
+                num1 = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
                 pDataOUT = objArray;
             }
             catch (Exception exception)
@@ -498,7 +490,7 @@ namespace KBeProfaBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
-            this.com = (new KactusDiscovery.ServiceWrapper<ServiceReference.IKBeProfaWCF>(valueA, valueB)).Channel;
+            this.com = new ServiceWrapper<ServiceReference.IKBeProfaWCF>(valueA, valueB).Channel;
         }
 
         public void Dispose()
