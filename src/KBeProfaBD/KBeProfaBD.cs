@@ -64,20 +64,20 @@ namespace KBeProfaBD
 
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] str;
+            object[] datos;
             object obj;
             if (!(Data is DBNull))
             {
-                str = (object[])Data;
+                datos = (object[])Data;
             }
             else
             {
-                str = new object[1];
-                str[0] = "";
+                datos = new object[1];
+                datos[0] = "";
             }
             try
             {
-                obj = this.com.AS_DataRequest(ProviderName, str);
+                obj = this.com.AS_DataRequest(ProviderName, datos);
             }
             catch (FaultException faultException)
             {
@@ -86,7 +86,7 @@ namespace KBeProfaBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                obj = this.com.AS_DataRequest(ProviderName, str);
+                obj = this.com.AS_DataRequest(ProviderName, datos);
             }
             catch (TimeoutException timeoutException)
             {
@@ -101,10 +101,10 @@ namespace KBeProfaBD
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-            Object Object;
+            object obj;
             try
             {
-                Object = this.com.AS_GetParams(ProviderName, ref OwnerData);
+                obj = this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException faultException)
             {
@@ -113,7 +113,7 @@ namespace KBeProfaBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                Object = this.com.AS_GetParams(ProviderName, ref OwnerData);
+                obj = this.com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException timeoutException)
             {
@@ -123,15 +123,15 @@ namespace KBeProfaBD
             {
                 throw new COMException(string.Concat(exception.GetType().FullName, exception.Message));
             }
-            return Object;
+            return obj;
         }
 
         public object AS_GetProviderNames()
         {
-            Object Object;
+            object obj;
             try
             {
-                Object = this.com.AS_GetProviderNames();
+                obj = this.com.AS_GetProviderNames();
             }
             catch (FaultException faultException)
             {
@@ -140,7 +140,7 @@ namespace KBeProfaBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                Object = this.com.AS_GetProviderNames();
+                obj = this.com.AS_GetProviderNames();
             }
             catch (TimeoutException timeoutException)
             {
@@ -150,7 +150,7 @@ namespace KBeProfaBD
             {
                 throw new COMException(string.Concat(exception.GetType().FullName, exception.Message));
             }
-            return Object;
+            return obj;
         }
 
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
@@ -195,10 +195,10 @@ namespace KBeProfaBD
 
         public object AS_RowRequest(string ProviderName, object Row, int RequestType, ref object OwnerData)
         {
-            Object Object;
+            object obj;
             try
             {
-                Object = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                obj = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException faultException)
             {
@@ -207,7 +207,7 @@ namespace KBeProfaBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                Object = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                obj = this.com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException timeoutException)
             {
@@ -217,7 +217,7 @@ namespace KBeProfaBD
             {
                 throw new COMException(string.Concat(exception.GetType().FullName, exception.Message));
             }
-            return Object;
+            return obj;
         }
 
         public void AS_Execute(string ProviderName, string CommandText, ref object Params, ref object OwnerData)
@@ -279,21 +279,21 @@ namespace KBeProfaBD
 
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] str;
+            object[] datos;
             object[] objArray;
             int num;
             if (!(pDataIN is DBNull))
             {
-                str = (object[])pDataIN;
+                datos = (object[])pDataIN;
             }
             else
             {
-                str = new object[1];
-                str[0] = "";
+                datos = new object[1];
+                datos[0] = "";
             }
             try
             {
-                num = this.com.Generic(str, out objArray);
+                num = this.com.Generic(datos, out objArray);
                 pDataOUT = objArray;
             }
             catch (FaultException faultException)
@@ -444,10 +444,10 @@ namespace KBeProfaBD
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             object[] objArray;
-            int num1;
+            int num;
             try
             {
-                num1 = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
+                num = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
                 pDataOUT = objArray;
             }
             catch (FaultException faultException)
@@ -457,20 +457,20 @@ namespace KBeProfaBD
             catch (CommunicationException)
             {
                 this.InicializaServer();
-                num1 = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
+                num = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
                 pDataOUT = objArray;
             }
             catch (TimeoutException)
             {
                 this.InicializaServer();
-                num1 = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
+                num = this.com.EjecutarSQL((object[])pDataIN, out objArray, out pStError);
                 pDataOUT = objArray;
             }
             catch (Exception exception)
             {
                 throw new COMException(string.Concat(exception.GetType().FullName, "  ", exception.Message));
             }
-            return num1;
+            return num;
         }
 
         private void InicializaServer()
