@@ -20,9 +20,9 @@ namespace KBeProfaBD
 
         private string g_Txterror;
 
-        private string g_valueA;
+        private string g_servidor;
 
-        private string g_valueB;
+        private string g_puerto;
 
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -475,7 +475,7 @@ namespace KBeProfaBD
 
         private void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_servidor, this.g_puerto);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
             {
                 throw new COMException(this.g_Txterror);
@@ -488,8 +488,8 @@ namespace KBeProfaBD
 
         public void Set_Appserver(string valueA, string valueB)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_servidor = valueA;
+            this.g_puerto = valueB;
             this.com = new ServiceWrapper<ServiceReference.IKBeProfaWCF>(valueA, valueB).Channel;
         }
 
